@@ -1,0 +1,600 @@
+using System;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+using Midas;
+using KactusDiscovery;
+using KNmDespaBD.ServiceReference;
+
+namespace KNmDespaBD
+{
+    /// <summary>
+    /// Exposed to COM with an AutoDual class interface, so every public method here is callable by
+    /// late-bound clients, including the IAppServer members that IKNmDespa does not list.
+    /// Set_Appserver must be called first: until then com is null, and each call fails with a
+    /// NullReferenceException that the general catch turns into a COMException.
+    /// </summary>
+    [ComVisible(true), Guid("CC519B9A-38BB-4D63-A91C-E1E9DB581502"), ProgId("KNmDespaBD.KNmDespa"), ClassInterface(ClassInterfaceType.AutoDual)]
+    public class KNmDespa : IKNmDespa, IAppServer, IDisposable
+    {
+        /// <summary>
+        /// Session-bound WCF channel. It is replaced wholesale by Set_Appserver, and the old
+        /// channel is not closed here.
+        /// </summary>
+        private IAppServerService com;
+        /// <summary>
+        /// User-facing text appended to the exception type name when a timeout or communication
+        /// error is reported instead of retried.
+        /// </summary>
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        /// <summary>
+        /// The last login payload passed to ProgramLogin, kept so InicializaServer can replay the
+        /// same login on a new channel.
+        /// </summary>
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        /// <summary>
+        /// The endpoint arguments from the last Set_Appserver call, reused to rebuild the channel
+        /// after a connection failure.
+        /// </summary>
+        private string g_valueA;
+        private string g_valueB;
+
+        public KNmDespa()
+        {
+        }
+
+        /// <summary>
+        /// Rebuilds the channel, then logs in again with the stored payload, because the service
+        /// contract requires a session and a new channel starts without one. Only a result of 1 is
+        /// treated as a failed login. A communication or timeout error inside ProgramLogin returns
+        /// 0, so it does not stop the retry that follows.
+        /// </summary>
+        private void InicializaServer()
+        {
+            // Must run before ProgramLogin, which calls through the new channel.
+            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            {
+                throw new COMException(this.g_Txterror);
+            }
+        }
+
+        /// <summary>
+        /// The service operation runs once more after a communication error or a timeout.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object obj4;
+            try
+            {
+                obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result is returned as DBNull.Value so the COM caller receives a null
+                // variant.
+                if (obj4 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj4;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                object data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (data == null)
+                {
+                    return DBNull.Value;
+                }
+                return data;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj3 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj3;
+            }
+            catch (Exception exception4)
+            {
+                // The type name is prefixed to the message so the COM caller can tell the failure
+                // kind apart. The two are concatenated with no separator.
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] objArray;
+            // A DBNull argument becomes a one-element array holding an empty string, { "" }. Any
+            // other non-array value fails the cast and is reported through the general catch.
+            if (!(Data is DBNull))
+            {
+                objArray = (object[])Data;
+            }
+            else
+            {
+                objArray = new object[] { "" };
+            }
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// No retry: a dropped connection is reported as a plain COMException carrying the WCF
+        /// message.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // A null CommandText is sent as an empty string.
+            if (CommandText == null)
+            {
+                CommandText = "";
+            }
+            // A DBNull Params becomes "", which the next line wraps into { "" }. A null Params is
+            // wrapped as { null }.
+            if (Params is DBNull)
+            {
+                Params = "";
+            }
+            // The contract takes object[], so a single non-array value is wrapped in a one-element
+            // array. For example, 5 is sent as { 5 }.
+            object[] objArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[])Params) : new object[] { Params };
+            try
+            {
+                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                // The array returned by the service in objArray is never copied back. The caller's
+                // Params always comes back as "" after a successful call.
+                Params = "";
+                return obj4;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                // The retry reuses objArray as already filled in, so any changes the first failed
+                // call made to it are not reverted.
+                this.InicializaServer();
+                object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return data;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj3;
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// None of the calls from here down reconnect. Communication errors and timeouts are both
+        /// reported with Message.
+        /// </summary>
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return this.com.BuscarFechaServidor();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                this.com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                // A non-array argument, including DBNull, fails this cast and is reported through
+                // the general catch.
+                object[] data = (object[])pDataIN;
+                this.com.AsignaEmpresa(data);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] pDataOUT_local;
+                object[] data = (object[])pArrPrograma;
+                this.com.BuscarPathProgramaArreglo(data, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_local);
+                pDataOUT = pDataOUT_local;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            int num;
+            int num3;
+            int num5;
+            object[] objArray2;
+            object[] objArray;
+            object[] objArray3;
+            try
+            {
+                // The cast happens inside the try, so a wrong argument type becomes a COMException
+                // through the general catch rather than an InvalidCastException.
+                objArray2 = (object[])pDataIN;
+                num = this.com.EjecutarSQL(objArray2, out objArray, out pStError);
+                pDataOUT = objArray;
+                return num;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                // Retried once on a new channel with a re-login, both here and for timeouts below.
+                this.InicializaServer();
+                objArray = (object[])pDataIN;
+                num3 = this.com.EjecutarSQL(objArray, out objArray3, out pStError);
+                pDataOUT = objArray3;
+                return num3;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object[] objArray5 = (object[])pDataIN;
+                num5 = this.com.EjecutarSQL(objArray5, out objArray3, out pStError);
+                pDataOUT = objArray3;
+                return num5;
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] objArray2;
+            object[] objArray;
+            // DBNull is sent as { "" }, the same as in AS_DataRequest. Unlike EjecutarSQL, this
+            // call is never retried.
+            if (pDataIN is DBNull)
+            {
+                objArray = new object[] { "" };
+            }
+            else
+            {
+                objArray = (object[])pDataIN;
+            }
+            try
+            {
+                int num2 = this.com.Generic(objArray, out objArray2);
+                pDataOUT = objArray2;
+                return num2;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] data = (object[])pDataIN;
+                return this.com.GenerarRMT(data);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// Returns the service result. A communication error or timeout is not thrown: it returns 0
+        /// with p_data_out set to the integer 0 and the WCF message in p_txtError.
+        /// </summary>
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // Stored before the cast, so even a payload that fails the cast replaces the one
+                // InicializaServer replays.
+                this.g_data_in = p_data_in;
+                object[] data = (object[])p_data_in;
+                object[] objArray2;
+                int num = this.com.ProgramLogin(data, out objArray2, out p_txtError);
+                p_data_out = objArray2;
+                return num;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                p_data_out = 0;
+                p_txtError = exception2.Message;
+                return 0;
+            }
+            catch (TimeoutException exception3)
+            {
+                p_data_out = 0;
+                p_txtError = exception3.Message;
+                return 0;
+            }
+            catch (Exception exception4)
+            {
+                // Unlike the other methods, this message omits the exception type name.
+                throw new COMException(exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// Does not log in. ProgramLogin must follow before any session-dependent call.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            this.g_valueA = valueA;
+            this.g_valueB = valueB;
+            this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+        }
+
+        /// <summary>
+        /// A faulted channel must be aborted, because Close on a faulted channel throws. Close is
+        /// used only in the other states.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.com != null)
+            {
+                IClientChannel channel = (IClientChannel)this.com;
+                if (channel.State == CommunicationState.Faulted)
+                {
+                    channel.Abort();
+                    return;
+                }
+                channel.Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// COM-facing interface for the login, query and company calls. The IAppServer data-provider
+    /// calls are exposed separately.
+    /// </summary>
+    [Guid("6E824E2E-24C0-44B5-8801-C1FF5CA3B456"), ComVisible(true)]
+    public interface IKNmDespa
+    {
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg);
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+    }
+}
