@@ -17,8 +17,8 @@ namespace KNmDespaBD
     public class KNmDespa : IKNmDespa, IAppServer, IDisposable
     {
         /// <summary>
-        /// Session-bound WCF channel. It is replaced wholesale by Set_Appserver, and the old
-        /// channel is not closed here.
+        /// Session-bound WCF channel. It is replaced wholesale by Set_Appserver, which aborts the
+        /// old channel.
         /// </summary>
         private IAppServerService com;
         /// <summary>
@@ -61,7 +61,8 @@ namespace KNmDespaBD
         }
 
         /// <summary>
-        /// The service operation runs once more after a communication error or a timeout.
+        /// No retry: the server may already have applied the changes, so a communication error or
+        /// a timeout is reported, as in AS_Execute.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -81,25 +82,13 @@ namespace KNmDespaBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException exception2)
             {
-                this.InicializaServer();
-                object data = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (data == null)
-                {
-                    return DBNull.Value;
-                }
-                return data;
+                throw new COMException(exception2.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
-                this.InicializaServer();
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj3 == null)
-                {
-                    return DBNull.Value;
-                }
-                return obj3;
+                throw new COMException(exception3.GetType().FullName + this.Message.ToString());
             }
             catch (Exception exception4)
             {
@@ -242,9 +231,8 @@ namespace KNmDespaBD
             try
             {
                 object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                // The array returned by the service in objArray is never copied back. The caller's
-                // Params always comes back as "" after a successful call.
-                Params = "";
+                // The array returned by the service in objArray is copied back to the caller's Params.
+                Params = objArray;
                 return obj4;
             }
             catch (FaultException exception)
@@ -257,14 +245,14 @@ namespace KNmDespaBD
                 // call made to it are not reverted.
                 this.InicializaServer();
                 object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                Params = "";
+                Params = objArray;
                 return data;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
                 object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                Params = "";
+                Params = objArray;
                 return obj3;
             }
             catch (Exception exception4)
@@ -407,11 +395,8 @@ namespace KNmDespaBD
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             int num;
-            int num3;
-            int num5;
             object[] objArray2;
             object[] objArray;
-            object[] objArray3;
             try
             {
                 // The cast happens inside the try, so a wrong argument type becomes a COMException
@@ -425,22 +410,14 @@ namespace KNmDespaBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException exception2)
             {
-                // Retried once on a new channel with a re-login, both here and for timeouts below.
-                this.InicializaServer();
-                objArray = (object[])pDataIN;
-                num3 = this.com.EjecutarSQL(objArray, out objArray3, out pStError);
-                pDataOUT = objArray3;
-                return num3;
+                // Not retried: the statement may already have run on the server.
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message.ToString());
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception3)
             {
-                this.InicializaServer();
-                object[] objArray5 = (object[])pDataIN;
-                num5 = this.com.EjecutarSQL(objArray5, out objArray3, out pStError);
-                pDataOUT = objArray3;
-                return num5;
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message.ToString());
             }
             catch (Exception exception4)
             {
@@ -452,7 +429,7 @@ namespace KNmDespaBD
         {
             object[] objArray2;
             object[] objArray;
-            // DBNull is sent as { "" }, the same as in AS_DataRequest. Unlike EjecutarSQL, this
+            // DBNull is sent as { "" }, the same as in AS_DataRequest. Like EjecutarSQL, this
             // call is never retried.
             if (pDataIN is DBNull)
             {
@@ -558,7 +535,12 @@ namespace KNmDespaBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            IAppServerService anterior = this.com;
             this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            if (anterior != null)
+            {
+                ((IClientChannel)anterior).Abort();
+            }
         }
 
         /// <summary>

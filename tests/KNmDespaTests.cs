@@ -159,7 +159,7 @@ namespace KNmDespaBD.Tests
             object parametros = 5;
             Assert.Equal(new byte[] { 1, 2, 3 }, this.despa.AS_GetRecords("Paquete", -1, out this.cuenta, 0, null, ref parametros, ref this.propietario));
             Assert.Equal(1, this.cuenta);
-            Assert.Equal("", parametros);
+            Assert.Equal(new object[] { 5 }, parametros);
             Assert.True(Llamado("AS_GetRecords(\"Paquete\", -1, 0, \"\", [5], \"dueño\")"));
         }
 
@@ -199,13 +199,35 @@ namespace KNmDespaBD.Tests
 
     public class Reconexion : ConServidor
     {
+        private int cuenta;
+
         [Fact]
-        public void EjecutarSQL_TrasReiniciarElServidor_ReconectaYVuelveAIngresar()
+        public void AS_GetRecords_TrasReiniciarElServidor_ReconectaYVuelveAIngresar()
         {
             this.Ingresar("reconecta");
+            this.despa.AS_ApplyUpdates("Reconexion", new byte[] { 4 }, 0, out this.cuenta, ref this.propietario);
             this.Reiniciar();
-            Assert.Equal(0, this.despa.EjecutarSQL(new object[] { "SELECT 2" }, out this.datos, out this.error));
-            Assert.Equal(new object[] { "SELECT 2" }, this.datos);
+            object parametros = DBNull.Value;
+            Assert.Equal(new byte[] { 4 }, this.despa.AS_GetRecords("Reconexion", -1, out this.cuenta, 0, "", ref parametros, ref this.propietario));
+        }
+
+        [Fact]
+        public void EjecutarSQL_TrasReiniciarElServidor_NoReenviaLaSentencia()
+        {
+            this.Ingresar();
+            this.Reiniciar();
+            COMException excepcion = Assert.Throws<COMException>(() => this.despa.EjecutarSQL(new object[] { "UPDATE NOMINA" }, out this.datos, out this.error));
+            Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", excepcion.Message);
+            Assert.False(Llamado("EjecutarSQL([\"UPDATE NOMINA\"])"));
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_TrasReiniciarElServidor_NoReenviaLosCambios()
+        {
+            this.Ingresar();
+            this.Reiniciar();
+            Assert.Throws<COMException>(() => this.despa.AS_ApplyUpdates("NoReenviado", new byte[] { 9 }, 0, out this.cuenta, ref this.propietario));
+            Assert.False(Llamado("AS_ApplyUpdates(\"NoReenviado\", byte[1], 0, \"dueño\")"));
         }
     }
 
