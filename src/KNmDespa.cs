@@ -88,7 +88,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -126,7 +126,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -154,7 +154,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -179,7 +179,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -204,7 +204,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -278,7 +278,7 @@ namespace KNmDespaBD
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -302,11 +302,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -326,11 +326,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -353,11 +353,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -380,11 +380,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -413,11 +413,11 @@ namespace KNmDespaBD
             catch (CommunicationException exception)
             {
                 // Not retried: the statement may already have run on the server.
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
@@ -451,11 +451,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
             catch (Exception exception)
             {
@@ -476,11 +476,11 @@ namespace KNmDespaBD
             }
             catch (CommunicationException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException exception)
             {
-                throw new COMException(exception.GetType().FullName + "  " + this.Message.ToString());
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
             catch (Exception exception)
             {
