@@ -66,17 +66,16 @@ namespace KNmDespaBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj4;
             try
             {
-                obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value so the COM caller receives a null
                 // variant.
-                if (obj4 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj4;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -100,20 +99,20 @@ namespace KNmDespaBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] objArray;
+            object[] data;
             // A DBNull argument becomes a one-element array holding an empty string, { "" }. Any
             // other non-array value fails the cast and is reported through the general catch.
             if (!(Data is DBNull))
             {
-                objArray = (object[])Data;
+                data = (object[])Data;
             }
             else
             {
-                objArray = new object[] { "" };
+                data = new object[] { "" };
             }
             try
             {
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.com.AS_DataRequest(ProviderName, data);
             }
             catch (FaultException exception)
             {
@@ -122,7 +121,7 @@ namespace KNmDespaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, objArray);
+                return this.com.AS_DataRequest(ProviderName, data);
             }
             catch (TimeoutException exception)
             {
@@ -227,13 +226,13 @@ namespace KNmDespaBD
             }
             // The contract takes object[], so a single non-array value is wrapped in a one-element
             // array. For example, 5 is sent as { 5 }.
-            object[] objArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[])Params) : new object[] { Params };
+            object[] paramArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[])Params) : new object[] { Params };
             try
             {
-                object obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                // The array returned by the service in objArray is copied back to the caller's Params.
-                Params = objArray;
-                return obj4;
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                // The array returned by the service in paramArray is copied back to the caller's Params.
+                Params = paramArray;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -241,19 +240,19 @@ namespace KNmDespaBD
             }
             catch (CommunicationException)
             {
-                // The retry reuses objArray as already filled in, so any changes the first failed
+                // The retry reuses paramArray as already filled in, so any changes the first failed
                 // call made to it are not reverted.
                 this.InicializaServer();
-                object data = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                Params = objArray;
-                return data;
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                Params = paramArray;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
-                Params = objArray;
-                return obj3;
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
+                Params = paramArray;
+                return result;
             }
             catch (Exception exception)
             {
@@ -369,10 +368,10 @@ namespace KNmDespaBD
         {
             try
             {
-                object[] pDataOUT_local;
+                object[] dataOut;
                 object[] data = (object[])pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(data, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_local);
-                pDataOUT = pDataOUT_local;
+                this.com.BuscarPathProgramaArreglo(data, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (FaultException exception)
             {
@@ -394,17 +393,15 @@ namespace KNmDespaBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            int num;
-            object[] objArray2;
-            object[] objArray;
             try
             {
                 // The cast happens inside the try, so a wrong argument type becomes a COMException
                 // through the general catch rather than an InvalidCastException.
-                objArray2 = (object[])pDataIN;
-                num = this.com.EjecutarSQL(objArray2, out objArray, out pStError);
-                pDataOUT = objArray;
-                return num;
+                object[] data = (object[])pDataIN;
+                object[] dataOut;
+                int result = this.com.EjecutarSQL(data, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -427,23 +424,23 @@ namespace KNmDespaBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] objArray2;
-            object[] objArray;
+            object[] data;
             // DBNull is sent as { "" }, the same as in AS_DataRequest. Like EjecutarSQL, this
             // call is never retried.
             if (pDataIN is DBNull)
             {
-                objArray = new object[] { "" };
+                data = new object[] { "" };
             }
             else
             {
-                objArray = (object[])pDataIN;
+                data = (object[])pDataIN;
             }
             try
             {
-                int num2 = this.com.Generic(objArray, out objArray2);
-                pDataOUT = objArray2;
-                return num2;
+                object[] dataOut;
+                int result = this.com.Generic(data, out dataOut);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -500,10 +497,10 @@ namespace KNmDespaBD
                 // InicializaServer replays.
                 this.g_data_in = p_data_in;
                 object[] data = (object[])p_data_in;
-                object[] objArray2;
-                int num = this.com.ProgramLogin(data, out objArray2, out p_txtError);
-                p_data_out = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.ProgramLogin(data, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
