@@ -226,7 +226,7 @@ namespace KNmDespaBD
             }
             // The contract takes object[], so a single non-array value is wrapped in a one-element
             // array. For example, 5 is sent as { 5 }.
-            object[] paramArray = ((Params is object[]) && !(Params is DBNull)) ? ((object[])Params) : new object[] { Params };
+            object[] paramArray = (Params is object[]) ? (object[])Params : new object[] { Params };
             try
             {
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref paramArray, ref OwnerData);
